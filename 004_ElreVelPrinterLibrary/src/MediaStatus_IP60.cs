@@ -1,0 +1,19 @@
+using System;
+
+namespace ElreVel.PrinterLibrary
+{
+	/// <summary>
+	/// Paper-state bits from PaperPresentFlag; bit 0x08 is unused.
+	/// </summary>
+	[FlagsAttribute]
+	enum MediaStatus_IP60 : byte
+	{
+		PaperIn				= 0x01,
+		PaperAtTOF			= 0x02,
+		TOFCalibrated		= 0x04,
+		PastPORHandling		= 0x10,
+		LabelEdgeFound		= 0x20,
+		TOFBusy				= 0x40,		// means feed in progress
+		PaperPresented		= 0x80,
+	}
+}
