@@ -28,6 +28,7 @@ namespace ElreVel.Logging
         {
                          
             _trace = new TraceSource(sTraceIn);
+            _trace.Switch = new SourceSwitch("mySwitch") { Level = SourceLevels.Verbose };
 
             // Set up the path info
             var myListener = new MyTraceListener(sPathIn, sFileIn, true);
