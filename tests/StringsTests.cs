@@ -50,10 +50,10 @@ namespace LX500_StatusMon.Tests
         public void StringHandlerReturnsResourceTextAndRejectsMissingKey()
         {
             var set = new ResourceSet(new MemoryResourceReader("Go", "Start"));
-            StringHandlerST.Instance.ResManager = new SingleSetResourceManager(set);
+            ElreVel.Strings.StringHandlerST.Instance.ResManager = new SingleSetResourceManager(set);
 
-            Assert.Equal("Start", StringHandlerST.Instance.Get("Go"));
-            Assert.Throws<ArgumentException>(() => StringHandlerST.Instance.Get("Missing"));
+            Assert.Equal("Start", ElreVel.Strings.StringHandlerST.Instance.Get("Go"));
+            Assert.Throws<ArgumentException>(() => ElreVel.Strings.StringHandlerST.Instance.Get("Missing"));
         }
 
         class SingleSetResourceManager : ResourceManager

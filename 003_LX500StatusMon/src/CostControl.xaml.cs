@@ -8,7 +8,9 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using Microsoft.Win32;
-using Tracing;
+using ElreVel.Logging;
+using ElreVel.PrinterLibrary;
+using ElreVel.PrinterLibrary.Statistics;
 
 namespace LX500_StatusMon
 {
@@ -17,8 +19,8 @@ namespace LX500_StatusMon
         // Access to string table.
         private readonly StringHandlerST _myString;
         private readonly TracerST _trace;
-        private readonly LX500 _lx500;
-        private readonly PrintStatistics _printStats;
+        private ILX500Printer _lx500;
+        private readonly PrinterStatistics _printStats;
         private CartridgeType _previousCartType;
         private int _numConsecutiveReverts;
 
@@ -26,11 +28,15 @@ namespace LX500_StatusMon
         {
             _myString = StringHandlerST.Instance;
             _trace = TracerST.Instance;
-            _lx500 = LX500.Instance;
-            _printStats = new PrintStatistics();
+            _printStats = new PrinterStatistics();
 
             InitializeComponent();
             numericCartCost.Text = "";
+        }
+
+        public void ChangePrinter(ILX500Printer newLX500)
+        {
+            _lx500 = newLX500;
         }
 
         private void UpdateUI(bool fUpdateStats)
@@ -76,7 +82,7 @@ namespace LX500_StatusMon
             return true;
         }
 
-        void ITabItem.UpdateUI(LX500Error error)
+        public void UpdateUI(LX500Error error)
         {
             // With no printer there is nothing to read, so stats and the display keep their last
             // values.

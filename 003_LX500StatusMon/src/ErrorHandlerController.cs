@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ElreVel.PrinterLibrary;
 
 namespace LX500_StatusMon
 {

@@ -324,9 +324,9 @@ namespace LX500_StatusMon
 
             switch (curError)
             {
-                case LX500Error.InkLowError:
-                case LX500Error.NoCartridgeError:
-                case LX500Error.UsedCartridgeError:
+                case LX500Error.InkLow:
+                case LX500Error.NoCartridge:
+                case LX500Error.AlignmentNeeded:
                     this.buttonHandleError.Visibility = Visibility.Visible;
                     // The button text comes from printer state, not from curError.
                     // buttonHandleError_Click checks the same conditions in the same order, so the
@@ -453,14 +453,14 @@ namespace LX500_StatusMon
                 inkPercent = 0;
             }
             string uri;
-            if (cartType == CartridgeType.NoCartridgeInstalled)
+            if (cartType == CartridgeType.None)
             {
                 uri = "../../Images/carts/CartridgeQuestion.png";
             }
-            else if (cartType == CartridgeType.LotusCartridgeInstalled ||
-                    cartType == CartridgeType.PigmentDXLCartridgeInstalled ||
-                    cartType == CartridgeType.DXLCartridgeInstalled ||
-                    cartType == CartridgeType.RushmoreCartridgeInstalled)
+            else if (cartType == CartridgeType.Lotus ||
+                    cartType == CartridgeType.PigmentDXL ||
+                    cartType == CartridgeType.DXL ||
+                    cartType == CartridgeType.Rushmore)
             {
                 // The file name uses the rounded value, so only Color_0 through Color_100 in steps
                 // of 10 are requested.

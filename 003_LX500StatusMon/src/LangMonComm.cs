@@ -13,6 +13,7 @@ namespace LX500_StatusMon
     class LangMonComm
     {
         private NamedPipes _pipes;
+        private IRX500Printer _lx500;
 
         /// <summary>
         /// Field positions in a comma-separated "&lt;RFID&gt;" command; exactly 8 fields are
@@ -108,8 +109,8 @@ namespace LX500_StatusMon
                 _trace.LogMsg("LangMonComm: User chose cancel.");
                 // The handlers act only while a worker is blocked in SetErrorAndWait; clicks at
                 // any other time are ignored.
-                _errorResponseEvent.Set();
                 _lastResponse = Response.Cancel;
+                _errorResponseEvent.Set();
             }
         }
 
@@ -119,8 +120,8 @@ namespace LX500_StatusMon
             if (_state == State.StateWaitingForErrorResponse)
             {
                 _trace.LogMsg("LangMonComm: User chose retry.");
-                _errorResponseEvent.Set();
                 _lastResponse = Response.Retry;
+                _errorResponseEvent.Set();
             }
         }
 
@@ -130,8 +131,8 @@ namespace LX500_StatusMon
             if (_state == State.StateWaitingForErrorResponse)
             {
                 _trace.LogMsg("LangMonComm: User chose continue.");
-                _errorResponseEvent.Set();
                 _lastResponse = Response.Continue;
+                _errorResponseEvent.Set();
             }
         }
 
@@ -163,6 +164,7 @@ namespace LX500_StatusMon
             _fTerminateRequested = false;
             _state = State.StateConnecting;
             _pipes = new NamedPipes();
+            _lx500 = new LX500Printer(printerName);
             _trace.LogMsg("RFID Enabled printer - starting comms");
             while (true)
             {
@@ -277,6 +279,7 @@ namespace LX500_StatusMon
                                     break;
                                 }
 
+                                ProcessLangMonCommand(cmd, _lx500);
                             }
                         }
                     }
@@ -339,7 +342,7 @@ namespace LX500_StatusMon
                     {
                         // The loop ends only on success, Continue or Cancel. Retry, or any other
                         // response, runs another pass.
-                        LX500Error retry_reason = LX500Error.NoError;
+                        LX500Error retry_reason = LX500Error.None;
 
                         // Use our good tag hunting algorithm.
                         bool status = rfidCmd.LookForOneTag(_lx500.PaperIsAtRFID);
@@ -364,13 +367,13 @@ namespace LX500_StatusMon
  
                             // Writing the tag failed.
                             //
-                            retry_reason = LX500Error.RFIDProgrammingError;
+                            retry_reason = LX500Error.ProgrammingFailed;
                         }
                         else
                         {
                             // No label ready.
                             //
-                            retry_reason = LX500Error.AlignmentRequiredError;
+                            retry_reason = LX500Error.AlignmentNeeded;
                         }
 
                         // Blocks this worker until the user picks Retry, Continue or Cancel on the

@@ -225,7 +225,7 @@ namespace LX500_StatusMon
                     if (!LX500.PaperIsAtRFID)
                     {
                         // Passing the shared flag by ref lets Stop Test interrupt the feed.
-                        RFIDCommand.MoveToRFID(ref _fStopOperation);
+                        RFIDCommand.MoveToRFID(ref _fStopOperation, false);
                     }
 
                     for (;;)
@@ -339,12 +339,12 @@ namespace LX500_StatusMon
                     // Present mode is switched only for the batch run and is restored after the
                     // loop ends on Stop.
                     PresentMode savedMode = LX500.PresentMode;
-                    LX500.SetPresentMode(PresentMode.ReadyToPresent);
+                    LX500.SetPresentMode(PresentMode.PresentBetweenEveryLabel);
                     LX500.GetStatus(false, true);
 
                     if (!LX500.PaperIsAtRFID)
                     {
-                        RFIDCommand.MoveToRFID(ref _fStopOperation);
+                        RFIDCommand.MoveToRFID(ref _fStopOperation, false);
                     }
 
                     for (;;)
@@ -411,7 +411,7 @@ namespace LX500_StatusMon
                     LX500.GetStatus(false, true);
                     if (!LX500.PaperIsAtRFID)
                     {
-                        RFIDCommand.MoveToRFID(ref _fStopOperation);
+                        RFIDCommand.MoveToRFID(ref _fStopOperation, false);
                     }
 
                     for (;;)

@@ -226,7 +226,7 @@ namespace LX500_StatusMon
       catch (System.UnauthorizedAccessException exc)        // Generally means can't write to the place we want to
       {
         this.Cursor = System.Windows.Input.Cursors.Arrow;
-        _trace.LogException(exc);
+        _trace.LogException(exc, false);
       }
       catch (Exception exc)
       {
@@ -494,7 +494,7 @@ namespace LX500_StatusMon
       catch(Exception exc)
       {
         LabelDriverVersion.Content = _myString.Get("DriverUnknown");
-        _trace.LogException(exc);
+        _trace.LogException(exc, false);
       }
 
       ((TabItem)tabControl.Items[1]).Header = _myString.Get("Update");

@@ -1,4 +1,4 @@
-using Logging;
+using ElreVel.Logging;
 
 namespace ElreVel.PrinterLibrary
 {
