@@ -37,7 +37,6 @@ namespace ElreVel.PrinterLibrary
         /// <summary>PaperPresentFlag bit 0x08 (unused by the media flags): label at the RFID position.</summary>
         public const byte MediaLabelAtRFID = 0x08;
         /// <summary>ModelNumber of the LX500 with the RFID module (0x03 is the plain LX500).</summary>
-        public const byte ModelLX500 = 0x03;
         public const byte ModelLX500RFID = 0x04;
         /// <summary>
         /// Filler bytes 0-5: RFID antenna offset, distance and position (Int16 each, big-endian);

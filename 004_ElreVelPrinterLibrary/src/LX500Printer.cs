@@ -220,13 +220,6 @@ namespace ElreVel.PrinterLibrary
             return SetSystemPageValue((byte)offset, (byte)value);
         }
 
-        private bool SendAndRefresh(byte[] command)
-        {
-            bool sent = SendCommand(command);
-            GetStatus(false);
-            return sent;
-        }
-
         #endregion
 
         #region Paper moves and maintenance

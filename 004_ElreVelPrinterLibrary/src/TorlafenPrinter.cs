@@ -184,9 +184,7 @@ namespace ElreVel.PrinterLibrary
                 _trace.LogError("SetUsbSerialNumber: value out of range " + value);
                 return false;
             }
-            bool sent = SendCommand(LX500Commands.Build(LX500Commands.UsbSerialNumber, value.ToString("D4")));
-            GetStatus(false);
-            return sent;
+            return SendAndRefresh(LX500Commands.Build(LX500Commands.UsbSerialNumber, value.ToString("D4")));
         }
 
         /// <summary>
@@ -229,16 +227,12 @@ namespace ElreVel.PrinterLibrary
 
         public bool SetSystemPageValue(byte offset, byte value)
         {
-            bool sent = SendCommand(LX500Commands.Build(LX500Commands.SystemPageWrite, offset, value));
-            GetStatus(false);
-            return sent;
+            return SendAndRefresh(LX500Commands.Build(LX500Commands.SystemPageWrite, offset, value));
         }
 
         public bool SetSystemPageValue(byte offset, Int16 value)
         {
-            bool sent = SendCommand(LX500Commands.Build(LX500Commands.SystemPageWrite, offset, (byte)((value >> 8) & 0xFF), (byte)(value & 0xFF)));
-            GetStatus(false);
-            return sent;
+            return SendAndRefresh(LX500Commands.Build(LX500Commands.SystemPageWrite, offset, (byte)((value >> 8) & 0xFF), (byte)(value & 0xFF)));
         }
 
         public void PrintRawFile(string fileLocation, string jobName = "")
@@ -296,6 +290,14 @@ namespace ElreVel.PrinterLibrary
         protected bool SendCommand(byte[] command)
         {
             return PrintHelper.SendRawJob(PrinterName, command, PrintHelper.LibraryDocName);
+        }
+
+        /// <summary>Sends one of the library's commands and reads the status it leaves.</summary>
+        protected bool SendAndRefresh(byte[] command)
+        {
+            bool sent = SendCommand(command);
+            GetStatus(false);
+            return sent;
         }
 
         #endregion
