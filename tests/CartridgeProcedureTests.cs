@@ -113,6 +113,16 @@ namespace LX500_StatusMon.Tests
         }
 
         [Fact]
+        public void AlignWithPaperOutShowsTheFailure()
+        {
+            Stub.Set("alignment", "1");
+            Stub.Set("paper", "0");
+            _controller.StartAlignment();
+            Next("InstrAlignFailed");
+            Assert.True(_printer.IsAlignmentNeeded);
+        }
+
+        [Fact]
         public void SecondStartIsIgnoredAndCancelEndsTheProcedure()
         {
             _controller.StartChangeCartridge();

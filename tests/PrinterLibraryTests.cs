@@ -84,11 +84,17 @@ namespace LX500_StatusMon.Tests
             Stub.Set("error", "0");
             printer.GetStatus(false);
             Assert.Equal(LX500Error.AlignmentNeeded, printer.ShowErrorWithPriority());
+            Assert.True(printer.HasErrors);
             Assert.True(printer.SetSuppressAlignmentNeeded(true));
             Assert.Equal(LX500Error.None, printer.ShowErrorWithPriority());
+            Assert.False(printer.HasErrors);
 
-            Stub.Set("cover", "1");
+            // A cartridge taken out with the cover closed: no error bit, yet the error page shows.
             Stub.Set("cartridge", ((int)CartridgeType.None).ToString());
+            printer.GetStatus(false);
+            Assert.Equal(LX500Error.NoCartridge, printer.ShowErrorWithPriority());
+            Assert.True(((ILX500Printer)printer).HasErrors);
+            Stub.Set("cover", "1");
             printer.GetStatus(false);
             Assert.Equal(LX500Error.NoCartridge, printer.ShowErrorWithPriority());
             Assert.True(LX500Printer.IsRFIDError(LX500Error.NoTags));

@@ -160,12 +160,16 @@ namespace LX500_StatusMon.Tests
         }
 
         /// <summary>
-        /// Waits until the worker waits on the user for a missing tag, then answers as the user.
+        /// Waits until the worker waits on the user for a missing tag; the printer the tabs share
+        /// then shows it on the error page with Retry and Continue, and the user answers.
         /// </summary>
-        static void AnswerError(Action handler)
+        void AnswerError(Action handler)
         {
             Assert.True(SpinWait.SpinUntil(() => LangMonComm.Instance().RFIDSubsystemError == LX500Error.AlignmentNeeded, 60000));
-            Thread.Sleep(100);
+            Assert.True(_printer.GetStatus(false));
+            _printer.RFIDSubsystemError = LangMonComm.Instance().RFIDSubsystemError;
+            ILX500Printer shown = _printer;
+            Assert.True(shown.HasErrors && LX500Printer.IsRFIDError(shown.ShowErrorWithPriority()));
             handler();
         }
 

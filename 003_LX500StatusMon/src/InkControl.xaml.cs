@@ -82,6 +82,8 @@ namespace LX500_StatusMon
             //
             _myString.UpdateText(this.buttonCancel, "Cancel");
             _myString.UpdateText(this.buttonHandleError, "HandleError");
+            _myString.UpdateText(this.buttonRetry, "Retry");
+            _myString.UpdateText(this.buttonContinue, "Continue");
 
             // Order Ink.
             //

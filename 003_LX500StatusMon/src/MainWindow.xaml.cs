@@ -96,6 +96,7 @@ namespace LX500_StatusMon
         /// </summary>
         private void UpdateStatus()
         {
+            _lx500.RFIDSubsystemError = LangMonComm.Instance().RFIDSubsystemError;
             LX500Error error = _lx500.ShowErrorWithPriority();
             inkControl.Update();
             settingsControl.Update();

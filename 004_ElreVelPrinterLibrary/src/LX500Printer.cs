@@ -111,10 +111,21 @@ namespace ElreVel.PrinterLibrary
             ErrorFlags_LX500.BufferOverrunError, ErrorFlags_LX500.AmbientTempOutOfRange, ErrorFlags_LX500.NotUsedErrorBit
         };
 
+        /// <summary>
+        /// The RFID error the driver's tag programming waits on the user for (LangMonComm), None
+        /// while it waits for nothing; it comes before the printer's own errors.
+        /// </summary>
+        public LX500Error RFIDSubsystemError { get; set; }
+
+        /// <summary>True whenever ShowErrorWithPriority reports something.</summary>
+        public new bool HasErrors { get { return ShowErrorWithPriority() != LX500Error.None; } }
+
         public LX500Error ShowErrorWithPriority()
         {
             if (!LastStatusValid)
                 return PrinterOffline ? LX500Error.NoPrinter : LX500Error.NoStatus;
+            if (RFIDSubsystemError != LX500Error.None)
+                return RFIDSubsystemError;
             if (!IsCartridgeInstalled)
                 return LX500Error.NoCartridge;
             foreach (ErrorFlags_LX500 flag in _hardwareErrors)
@@ -224,7 +235,7 @@ namespace ElreVel.PrinterLibrary
 
         #region Paper moves and maintenance
 
-        public bool AlignPrinter() { return SendAndWait(LX500Commands.AlignPrinthead); }
+        public bool AlignPrinter() { return SendAndWait(LX500Commands.AlignPrinthead) && !IsAlignmentNeeded; }
         public bool CleanPrinter() { return SendAndWait(LX500Commands.CleanPrinthead); }
         public bool FeedPaper() { return SendAndWait(LX500Commands.FeedPaper); }
         public bool SendRejectPrint() { return SendAndWait(LX500Commands.RejectPrint); }
@@ -237,11 +248,13 @@ namespace ElreVel.PrinterLibrary
         }
 
         /// <summary>
-        /// Sends the command and waits until the printer has finished it, so the status is current.
+        /// Sends the command and waits until the printer has finished it, so the status is current;
+        /// false when the printer then reports an error that stops it (low ink does not).
         /// </summary>
         private bool SendAndWait(byte command)
         {
-            return SendCommand(LX500Commands.Build(command)) && MonitorForBusyCompletion(CommandTimeoutSeconds);
+            return SendCommand(LX500Commands.Build(command)) && MonitorForBusyCompletion(CommandTimeoutSeconds)
+                && IsCartridgeInstalled && (ErrorFlags & ~ErrorFlags_LX500.InkLow) == ErrorFlags_LX500.None;
         }
 
         public bool WaitForCartridgeStatus(PeriodicBailCheckDelegate periodicCheck, CartridgeStatus desiredStatusBits, int timeoutSeconds, bool fCheckBitsSet = true)
