@@ -83,6 +83,15 @@ namespace LX500_StatusMon.Tests
             Assert.Equal("Shelf tags", job.FileName);
             Assert.Equal(2u, job.Labels);
             Assert.True(job.CostPerLabel > 0);
+
+            // The tab shows the last job and its estimate after a restart.
+            Assert.Equal("Shelf tags", again.LastPrintFileName);
+            Assert.Equal(2u, again.TotalLabelsInLastJob);
+            decimal perLabel = 0;
+            int perCart = 0;
+            Assert.True(again.GetLastPrintCost(ref perLabel, ref perCart));
+            Assert.Equal((double)job.CostPerLabel, (double)perLabel, 6);
+            Assert.Equal(722, perCart);
         }
     }
 }

@@ -102,11 +102,12 @@ namespace LX500_StatusMon
         }
         /// <summary>
         /// Sets the flag read by MoveToRFID so an in-progress move can end once the window starts
-        /// closing.
+        /// closing, and stops the polling so no later reply is taken from other callers.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             _fClose = true;
+            _dispatcherTimer.Stop();
         }
     }
 }

@@ -89,7 +89,7 @@ namespace LX500_StatusMon.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("")]
+        [DefaultSettingValue("https://ink.example/")]
         public string OrderInkLink_US
         {
             get { return (string)this["OrderInkLink_US"]; }
@@ -97,7 +97,7 @@ namespace LX500_StatusMon.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("")]
+        [DefaultSettingValue("https://ink.example/")]
         public string OrderInkLink_EU
         {
             get { return (string)this["OrderInkLink_EU"]; }
@@ -105,7 +105,7 @@ namespace LX500_StatusMon.Properties
         }
 
         [UserScopedSetting]
-        [DefaultSettingValue("")]
+        [DefaultSettingValue("https://ink.example/")]
         public string OrderInkLink_AP
         {
             get { return (string)this["OrderInkLink_AP"]; }

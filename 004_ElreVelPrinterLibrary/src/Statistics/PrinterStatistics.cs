@@ -39,7 +39,7 @@ namespace ElreVel.PrinterLibrary.Statistics
             {
                 _printerName = printer.PrinterName;
                 _jobName = "";
-                Load();
+                Load(printer);
             }
 
             string jobName = printer.GetNameOfCurrentJob() ?? "";
@@ -117,7 +117,10 @@ namespace ElreVel.PrinterLibrary.Statistics
             return new[] { printer.CyanSpitsUsed, printer.MagentaSpitsUsed, printer.YellowSpitsUsed };
         }
 
-        private void Load()
+        /// <summary>
+        /// Restores the cost per cartridge and the saved jobs; the last of them is the last job.
+        /// </summary>
+        private void Load(ILX500Printer printer)
         {
             SavedJobs.Clear();
             string file = FileFor(_printerName);
@@ -137,6 +140,16 @@ namespace ElreVel.PrinterLibrary.Statistics
                     CostPerLabel = decimal.Parse(parts[1], CultureInfo.InvariantCulture),
                     FileName = parts[2]
                 });
+            }
+            SavedJob last = SavedJobs.LastOrDefault();
+            if (last != null)
+            {
+                LastPrintFileName = last.FileName;
+                TotalLabelsInLastJob = last.Labels;
+                // The saved cost per label is the cost per cartridge times the share of a
+                // cartridge one label used.
+                _lastMaxSpitCount = printer.Cartridge?.MaxSpitCount ?? 0;
+                _lastSpitsPerLabel = CostPerCart > 0 ? (double)last.CostPerLabel / CostPerCart * _lastMaxSpitCount : 0;
             }
         }
 
