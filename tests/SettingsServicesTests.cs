@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Resources;
 using System.Threading;
 using ElreVel.PrinterLibrary;
 using ElreVel.Utilities;
@@ -43,18 +45,24 @@ namespace LX500_StatusMon.Tests
         [Fact]
         public void SetLanguageSwitchesTheCultureTheStringsAreLookedUpIn()
         {
+            ResourceSet english = Resources.ResourceManager.GetResourceSet(CultureInfo.InvariantCulture, true, false);
+            ResourceSet italian = Resources.ResourceManager.GetResourceSet(new CultureInfo("it"), true, false);
+            string[] keys = english.Cast<DictionaryEntry>().Select(entry => (string)entry.Key).OrderBy(key => key).ToArray();
+            Assert.Equal(keys, italian.Cast<DictionaryEntry>().Select(entry => (string)entry.Key).OrderBy(key => key));
+
             LanguagesST.Instance.SetLanguage(Languages.Italian);
             Assert.Equal("it", CultureInfo.CurrentUICulture.Name);
             Assert.Equal(Languages.Italian, LanguagesST.Instance.GetCurrentLanguage());
             Assert.Equal("Avanti", StringHandlerST.Instance.Get("Next"));
+            Assert.All(keys, key => Assert.Equal(italian.GetString(key), StringHandlerST.Instance.Get(key)));
 
             LanguagesST.Instance.SetLanguage(Languages.English);
             Assert.Equal("Next", StringHandlerST.Instance.Get("Next"));
         }
 
         [Theory]
-        [InlineData("de-AT", 2)]       // German
-        [InlineData("ja-JP", 1)]       // not offered: English
+        [InlineData("it-CH", 2)]       // Italian
+        [InlineData("de-AT", 1)]       // not offered: English
         public void CurrentCultureLanguageIsSavedAsTheSetting(string culture, int expected)
         {
             // Mono's settings provider saves a setting still at its default as an empty value;

@@ -15,10 +15,7 @@ namespace LX500_StatusMon
     internal enum Languages
     {
         [Description("English")] English = 1,
-        [Description("Deutsch")] German = 2,
-        [Description("Français")] French = 3,
-        [Description("Italiano")] Italian = 4,
-        [Description("Español")] Spanish = 5
+        [Description("Italiano")] Italian = 2
     }
 
     /// <summary>
@@ -27,7 +24,7 @@ namespace LX500_StatusMon
     internal class LanguagesST
     {
         // Culture names by Languages number
-        private static readonly string[] CultureNames = { "", "en", "de", "fr", "it", "es" };
+        private static readonly string[] CultureNames = { "", "en", "it" };
         private static readonly LanguagesST MyInstance = new LanguagesST();
 
         private LanguagesST()
