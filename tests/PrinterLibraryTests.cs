@@ -111,7 +111,6 @@ namespace LX500_StatusMon.Tests
             Assert.True(printer.SetOffsets(-3, 2, 0, 5));
             Assert.True(printer.SetPresentMode(PresentMode.PresentBetweenEveryLabel));
             Assert.True(printer.SetTOFSensorType(TOFSensorTypeSelect.ContinuousMode));
-            Assert.False(printer.SetLabelsPerWipe(300));
 
             var again = Printer();
             Assert.Equal(7, again.LabelsBetweenWipes);

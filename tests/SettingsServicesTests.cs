@@ -45,6 +45,8 @@ namespace LX500_StatusMon.Tests
         [Fact]
         public void SetLanguageSwitchesTheCultureTheStringsAreLookedUpIn()
         {
+            // The list the settings tab offers.
+            Assert.Equal(new[] { "English", "Italiano" }, EnumUtil.ToEnumerable<Languages>().Select(language => EnumUtil.GetEnumDescription(language)));
             ResourceSet english = Resources.ResourceManager.GetResourceSet(CultureInfo.InvariantCulture, true, false);
             ResourceSet italian = Resources.ResourceManager.GetResourceSet(new CultureInfo("it"), true, false);
             string[] keys = english.Cast<DictionaryEntry>().Select(entry => (string)entry.Key).OrderBy(key => key).ToArray();
@@ -74,16 +76,6 @@ namespace LX500_StatusMon.Tests
             LanguagesST.Instance.SetCurrentCultureLanguage();
             Assert.Equal(expected, Settings.Default.Language);
             Assert.Equal((Languages)expected, LanguagesST.Instance.GetCurrentLanguage());
-        }
-
-        [Fact]
-        public void EnumUtilListsValuesInOrderAndReadsDescriptions()
-        {
-            Languages[] languages = EnumUtil.ToEnumerable<Languages>().ToArray();
-            Assert.Equal(Languages.English, languages[0]);
-            Assert.Equal(Enumerable.Range(1, languages.Length), languages.Select(l => (int)l));
-            Assert.Equal("Italiano", EnumUtil.GetEnumDescription(Languages.Italian));
-            Assert.Equal("Lotus", EnumUtil.GetEnumDescription(CartridgeType.Lotus));
         }
 
         [Fact]

@@ -45,14 +45,7 @@ namespace LX500_StatusMon
             report.AppendLine();
             report.AppendLine("Program: " + Assembly.GetExecutingAssembly().GetName().Version);
             report.AppendLine("OS: " + Environment.OSVersion);
-            try
-            {
-                report.AppendLine("Driver: " + WindowsPrinterBridge.GetPrinterDriverVersion(Settings.Default.PrinterDriverDLL));
-            }
-            catch (Exception exc)
-            {
-                report.AppendLine("Driver: unknown (" + exc.Message + ")");
-            }
+            report.AppendLine("Driver: " + WindowsPrinterBridge.GetPrinterDriverVersion(Settings.Default.PrinterDriverDLL));
 
             ILX500Printer printer = new LX500Printer(Settings.Default.PrinterName);
             report.AppendLine("Printer: " + printer.PrinterName);

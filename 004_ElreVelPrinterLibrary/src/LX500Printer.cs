@@ -211,8 +211,6 @@ namespace ElreVel.PrinterLibrary
 
         public bool LeftEdgeScanEveryXLabels(int numLabels)
         {
-            if (numLabels < 0 || numLabels > UInt16.MaxValue)
-                return false;
             return SendAndRefresh(LX500Commands.Build(LX500Commands.LeftEdgeScan, (byte)(numLabels >> 8), (byte)numLabels));
         }
 
@@ -223,11 +221,6 @@ namespace ElreVel.PrinterLibrary
 
         private bool SetByte(SystemPageOffset_LX500 offset, int value)
         {
-            if (value < 0 || value > Byte.MaxValue)
-            {
-                _trace.LogError(string.Format("{0}: value {1} out of range", offset, value));
-                return false;
-            }
             return SetSystemPageValue((byte)offset, (byte)value);
         }
 

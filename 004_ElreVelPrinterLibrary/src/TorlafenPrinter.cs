@@ -33,9 +33,9 @@ namespace ElreVel.PrinterLibrary
 
         public PrinterStatistics Statistics { get; set; }
         public string PrinterName { get; private set; }
-        /// <summary>USB ids; the spooler does not report them, so a model sets them.</summary>
-        public string VID { get; protected set; } = "";
-        public string PID { get; protected set; } = "";
+        /// <summary>USB ids; the spooler does not report them.</summary>
+        public string VID { get; } = "";
+        public string PID { get; } = "";
         public string USBSerialNumber { get { return CharsToString(_status.USBSerialNum, 0, 4); } }
         public string DriverName { get { return WindowsPrinterBridge.GetDriverName(PrinterName); } }
         public string FirmwareVersion { get { return CharsToString(_status.VersionDate, 0, LX500Commands.VersionLength); } }
@@ -237,15 +237,8 @@ namespace ElreVel.PrinterLibrary
 
         public void PrintRawFile(string fileLocation, string jobName = "")
         {
-            try
-            {
-                byte[] data = File.ReadAllBytes(fileLocation);
-                PrintHelper.SendRawJob(PrinterName, data, string.IsNullOrEmpty(jobName) ? PrintHelper.LibraryDocName : jobName);
-            }
-            catch (IOException exc)
-            {
-                _trace.LogError("PrintRawFile: " + exc.Message);
-            }
+            byte[] data = File.ReadAllBytes(fileLocation);
+            PrintHelper.SendRawJob(PrinterName, data, string.IsNullOrEmpty(jobName) ? PrintHelper.LibraryDocName : jobName);
         }
 
         public void SendBytesToPrinter(IntPtr pBytes, int dwCount, string jobName = "")

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Configuration;
 using ElreVel.Strings;
 
@@ -15,18 +14,6 @@ namespace LX500_StatusMon.Properties
         public static Settings Default
         {
             get { return DefaultInstance; }
-        }
-
-        protected override void OnSettingsSaving(object sender, CancelEventArgs e)
-        {
-            // Mono's settings provider saves a setting still at its default as an empty value, which
-            // reads back as "" (or the type's minimum); storing the value itself avoids that.
-            foreach (SettingsPropertyValue value in PropertyValues)
-            {
-                if (value.UsingDefaultValue)
-                    value.PropertyValue = value.PropertyValue;
-            }
-            base.OnSettingsSaving(sender, e);
         }
 
         [UserScopedSetting]
