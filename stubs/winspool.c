@@ -9,7 +9,7 @@
  *    multi-byte values big-endian), read back with ReadPrinter;
  *  - a system page written at SystemPageOffset_LX500's offsets and reported in the record;
  *  - a job queue: jobs holding print data (user jobs, queued RFID writes) wait while the printer
- *    reports an error and print as soon as it has none; SetPrinter purge empties it; jobs of
+ *    reports an error other than low ink and print as soon as it has none; SetPrinter purge empties it; jobs of
  *    commands only reach the printer at once;
  *  - an RFID module keeping the memory of the tag on the label at the RFID position, answering
  *    READ, WRITE EPCID, READ HEX / WRITE HEX, ATTRIBUTE FIELDSTRENGTH and VERSION;
@@ -67,7 +67,9 @@ typedef struct {
 _Static_assert(sizeof(Record) == 176, "status record size");
 
 /* ErrorFlags_LX500, MediaStatus, CartridgeStatus bits */
-enum { ErrPaperOut = 0x0001, ErrCoverIsOpen = 0x0020 };
+enum { ErrPaperOut = 0x0001, ErrInkLow = 0x0002, ErrCoverIsOpen = 0x0020 };
+/* low ink is a warning: the printer goes on printing */
+#define STOPPED(p) ((p)->errors & ~ErrInkLow)
 enum { PaperIn = 0x01, PaperAtTOF = 0x02, TOFCalibrated = 0x04, LabelAtRFID = 0x08 };
 enum { PenInNoPen = 0x01, PenCapped = 0x02, PenInInstallPosition = 0x04, PenDetectedAndGood = 0x08 };
 /* CartridgeType numbers */
@@ -247,7 +249,7 @@ static int findPrinter(const char *name)
 
 static int printLabels(Printer *p, int labels)
 {
-    if (p->errors || p->cartridge == CartNone || !(p->media & PaperIn))
+    if (STOPPED(p) || p->cartridge == CartNone || !(p->media & PaperIn))
         return 0;
     p->totalPrints += labels;
     p->cyan += 2000000u * labels;
@@ -281,11 +283,11 @@ static void bytesToHex(const uint8_t *bytes, int n, char *out)
     *out = 0;
 }
 
-/* queued jobs print, in order, while the printer has no error */
+/* queued jobs print, in order, while no error stops the printer */
 static void processQueue(void)
 {
     Printer *p = mainPrinter();
-    while (jobCount > 0 && p->errors == 0) {
+    while (jobCount > 0 && !STOPPED(p)) {
         Job *job = &jobs[0];
         if (job->rfid) {
             uint8_t data[BANK_SIZE];
@@ -706,7 +708,7 @@ BOOL EnumJobsW(void *handle, uint32_t first, uint32_t count, uint32_t level, uin
         info->pPrinterName = putString(&strings, "LX500");
         info->pDocument = putString(&strings, jobs[i].doc);
         info->pDatatype = putString(&strings, "RAW");
-        info->Status = printers[0].errors ? 0x02 : 0;   /* JOB_STATUS_ERROR while held */
+        info->Status = STOPPED(&printers[0]) ? 0x02 : 0;   /* JOB_STATUS_ERROR while held */
         info->Position = i + 1;
         info->TotalPages = jobs[i].labels;
     }
