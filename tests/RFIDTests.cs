@@ -170,6 +170,7 @@ namespace LX500_StatusMon.Tests
             _printer.RFIDSubsystemError = LangMonComm.Instance().RFIDSubsystemError;
             ILX500Printer shown = _printer;
             Assert.True(shown.HasErrors && LX500Printer.IsRFIDError(shown.ShowErrorWithPriority()));
+            Thread.Sleep(100);
             handler();
         }
 
