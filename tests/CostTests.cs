@@ -71,8 +71,8 @@ namespace LX500_StatusMon.Tests
             var stats = new PrinterStatistics();
             stats.Refresh(_printer);
             Assert.Equal(_printer.Cartridge.CartridgeCost, stats.CostPerCart);
-            stats.CostPerCart = 12.5;
             PrintJob(stats, "Shelf tags,2");
+            stats.CostPerCart = 12.5;
             stats.Save(_printer);
 
             var again = new PrinterStatistics();
@@ -84,14 +84,17 @@ namespace LX500_StatusMon.Tests
             Assert.Equal(2u, job.Labels);
             Assert.True(job.CostPerLabel > 0);
 
-            // The tab shows the last job and its estimate after a restart.
+            // After a restart the tab shows the last job, and no estimate until a job is measured:
+            // the saved cost per label was worked out with the cost per cartridge of that time.
             Assert.Equal("Shelf tags", again.LastPrintFileName);
             Assert.Equal(2u, again.TotalLabelsInLastJob);
             decimal perLabel = 0;
             int perCart = 0;
+            Assert.False(again.GetLastPrintCost(ref perLabel, ref perCart));
+            PrintJob(again, "Invoice,5");
             Assert.True(again.GetLastPrintCost(ref perLabel, ref perCart));
-            Assert.Equal((double)job.CostPerLabel, (double)perLabel, 6);
             Assert.Equal(722, perCart);
+            Assert.Equal(12.5 * 2 / 1444, (double)perLabel, 6);
         }
     }
 }

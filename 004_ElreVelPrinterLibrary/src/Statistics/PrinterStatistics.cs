@@ -39,7 +39,7 @@ namespace ElreVel.PrinterLibrary.Statistics
             {
                 _printerName = printer.PrinterName;
                 _jobName = "";
-                Load(printer);
+                Load();
             }
 
             string jobName = printer.GetNameOfCurrentJob() ?? "";
@@ -120,7 +120,7 @@ namespace ElreVel.PrinterLibrary.Statistics
         /// <summary>
         /// Restores the cost per cartridge and the saved jobs; the last of them is the last job.
         /// </summary>
-        private void Load(ILX500Printer printer)
+        private void Load()
         {
             SavedJobs.Clear();
             string file = FileFor(_printerName);
@@ -146,10 +146,6 @@ namespace ElreVel.PrinterLibrary.Statistics
             {
                 LastPrintFileName = last.FileName;
                 TotalLabelsInLastJob = last.Labels;
-                // The saved cost per label is the cost per cartridge times the share of a
-                // cartridge one label used.
-                _lastMaxSpitCount = printer.Cartridge?.MaxSpitCount ?? 0;
-                _lastSpitsPerLabel = CostPerCart > 0 ? (double)last.CostPerLabel / CostPerCart * _lastMaxSpitCount : 0;
             }
         }
 
