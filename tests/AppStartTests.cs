@@ -80,6 +80,8 @@ namespace LX500_StatusMon.Tests
             Stub.Set("job", "Labels.pdf,3");
             Assert.Equal(Tuple.Create(true, true), Process(LX500Error.None));
             Assert.Equal(Tuple.Create(true, true), Process(LX500Error.None));
+            Assert.Equal(Tuple.Create(true, false), Process(LX500Error.AlignmentNeeded));
+            Assert.Equal(Tuple.Create(true, false), Process(LX500Error.AlignmentNeeded));
             _tab.Allow = false;
             Assert.Equal(Tuple.Create(false, false), Process(LX500Error.None));
 

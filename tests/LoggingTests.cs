@@ -23,12 +23,15 @@ namespace LX500_StatusMon.Tests
         public void TracerWritesMessagesErrorsAndExceptionsToTheLogFile()
         {
             string folder = TempFolder();
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(folder + "monitor.log", new string('x', 1049600));
             TracerST.Instance.SetupTraceSource("LoggingTests", folder, "monitor.log");
             TracerST.Instance.LogMsg("status polled");
             TracerST.Instance.LogError("no status");
             TracerST.Instance.LogException(new InvalidOperationException("pipe broken"), false);
 
             string log = ReadShared(folder + "monitor.log");
+            Assert.DoesNotContain("xxx", log);
             Assert.Contains("Information;1; status polled", log);
             Assert.Contains("Error;1; no status", log);
             Assert.Contains("Critical;1; EXCEPTION in TracerWritesMessagesErrorsAndExceptionsToTheLogFile() -> pipe broken", log);

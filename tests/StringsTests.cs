@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Resources;
 using System.Xml;
+using System.Xml.Serialization;
 using ElreVel.Strings;
 using Xunit;
 
@@ -33,6 +34,22 @@ namespace LX500_StatusMon.Tests
             Assert.Equal(2, back.Count);
             Assert.Equal("1200", back["printerone"]);
             Assert.Equal("7", back["other"]);
+
+            // As named members, one of them empty, inside another element.
+            var serializer = new XmlSerializer(typeof(Holder));
+            var xml = new StringWriter();
+            serializer.Serialize(xml, new Holder { Counts = dict, Empty = new SerializableStringDictionary(), After = "end" });
+            var holder = (Holder)serializer.Deserialize(new StringReader(xml.ToString()));
+            Assert.Equal("1200", holder.Counts["printerone"]);
+            Assert.Equal(0, holder.Empty.Count);
+            Assert.Equal("end", holder.After);
+        }
+
+        public class Holder
+        {
+            public SerializableStringDictionary Counts;
+            public SerializableStringDictionary Empty;
+            public string After;
         }
 
         [Fact]

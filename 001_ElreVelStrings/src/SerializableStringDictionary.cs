@@ -18,10 +18,15 @@ namespace ElreVel.Strings
 
     public void ReadXml(XmlReader reader)
     {
-      //Assumes you are in the outer element
+      //Assumes you are in the outer element, which is read to its end
+      string outer = reader.LocalName;
+      if (reader.IsEmptyElement) { reader.Read(); return; }
       while (reader.Read())
-        if (reader.NodeType == XmlNodeType.EndElement && reader.LocalName == GetType().Name)
+        if (reader.NodeType == XmlNodeType.EndElement && reader.LocalName == outer)
+        {
+          reader.Read();
           return;
+        }
         else
         {
           // Every node other than the closing outer element must carry a Name attribute, so

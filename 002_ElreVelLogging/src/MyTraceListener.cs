@@ -140,10 +140,18 @@ namespace ElreVel.Logging
 
         public override void TraceEvent(TraceEventCache eventCache, string source, TraceEventType eventType, int id, string message)
         {
-            // Entries from a TraceSource come in here and go straight to base.WriteLine. They skip
-            // the size check and the timestamp that WriteLine adds, and are stamped with a 24-hour
-            // time and no year.
-            base.WriteLine($"{DateTime.Now.ToString("MM/dd HH:mm:ss.fffffff")}; {source};{eventType.ToString()};{id.ToString()}; {message}");
+            // Entries from a TraceSource come in here. They get the same size check as WriteLine but
+            // skip the timestamp that WriteLine adds, and are stamped with a 24-hour time and no year.
+            lock (this.LogLock)
+            {
+                var fi = new FileInfo(this.LogFile);
+                if (fi.Exists && (fi.Length / 1024) > 1024)
+                {
+                    this.Close();
+                    this.ArchiveLogFile(fi);
+                }
+                base.WriteLine($"{DateTime.Now.ToString("MM/dd HH:mm:ss.fffffff")}; {source};{eventType.ToString()};{id.ToString()}; {message}");
+            }
 
         }
 

@@ -150,10 +150,13 @@ namespace LX500_StatusMon
             // The file name comes only from the printer name, so saving again for the same printer
             // replaces the earlier file.
             var saveHere = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyPictures) + string.Format("\\{0}_CostReport.png", LX500.PrinterName);
-            var stream = new MemoryStream();
-            bitmapEncoder.Save(stream);
-            var img = System.Drawing.Image.FromStream(stream);
-            img.Save(saveHere);
+            using (var stream = new MemoryStream())
+            {
+                bitmapEncoder.Save(stream);
+                stream.Position = 0;
+                using (var img = System.Drawing.Image.FromStream(stream))
+                    img.Save(saveHere);
+            }
         }
 
         private void CartridgeCost_KeyUp(object sender, KeyEventArgs e)

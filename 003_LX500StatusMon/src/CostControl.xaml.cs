@@ -213,8 +213,9 @@ namespace LX500_StatusMon
             using (MemoryStream stream = new MemoryStream())
             {
                 encoder.Save(stream);
-                // OnLoad reads the whole PNG before the stream is disposed at the end of the using
-                // block.
+                stream.Position = 0;
+                // OnLoad reads the whole PNG, from its start, before the stream is disposed at the
+                // end of the using block.
                 img = BitmapFrame.Create(stream, BitmapCreateOptions.PreservePixelFormat,
                                                               BitmapCacheOption.OnLoad);
             }

@@ -94,7 +94,7 @@ namespace LX500_StatusMon
                 if (fAllowErrorHandling && GetNumUserJobs() > 0)
                 {
                     fActivateErrorTab = true;
-                    fDisableTabs = true;
+                    fDisableTabs = LX500Error.AlignmentNeeded != error;
                 }
             }
 

@@ -109,7 +109,7 @@ namespace LX500_StatusMon
         {
             UpdateCancelButton();
 
-            if (LX500.LastStatusValid && LX500.HasErrors)
+            if (PrinterAttached && LX500.LastStatusValid && LX500.HasErrors)
             {
                 ShowErrors();
             }
@@ -125,8 +125,8 @@ namespace LX500_StatusMon
         /// </summary>
         private void UpdateCancelButton()
         {
-            // Shown only while at least one print job is queued.
-            if (LX500.GetNumberOfPrintJobs() == 0)
+            // Shown only while a printer is set and at least one print job is queued.
+            if (!PrinterAttached || LX500.GetNumberOfPrintJobs() == 0)
                 buttonCancel.Visibility = Visibility.Hidden;
             else
                 buttonCancel.Visibility = Visibility.Visible;

@@ -190,10 +190,11 @@ namespace LX500_StatusMon
         {
             try {
                 _fTerminateRequested = true;
-                // The pipes are closed only once setup has started; in any other state only the
-                // flag is set.
+                // The pipes are closed once setup has started, also while the worker waits for the
+                // driver to connect again; in any other state only the flag is set.
                 if (_state == State.StateConnecting ||
-                    _state == State.StateConnected)
+                    _state == State.StateConnected ||
+                    _state == State.StateDisconnected)
                 {
                     _pipes.Close();
                 }

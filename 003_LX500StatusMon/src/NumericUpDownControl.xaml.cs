@@ -65,6 +65,7 @@ namespace LX500_StatusMon
 
 						PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Value"));
 						PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsDirty"));
+						RaiseValueChangedEvent();
 					}
 				}
 			}

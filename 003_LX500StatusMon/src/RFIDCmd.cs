@@ -329,9 +329,9 @@ namespace LX500_StatusMon
             if (!fPaperAtRFID)
             {
                 _trace.LogMsg("Paper not at RFID - move to RFID");
-                // The outcome of the move is not checked, so the reads below run even if the paper
-                // did not reach the RFID position.
-                MoveToRFID(ref fInvalidPaper, false);
+                // No tag is looked for when the paper did not reach the RFID position.
+                if (!MoveToRFID(ref fInvalidPaper, false))
+                    return false;
             }
 
             for (int i = 0; i < Settings.Default.RFIDNumRetries; i++)

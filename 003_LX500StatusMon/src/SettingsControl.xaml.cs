@@ -206,7 +206,7 @@ namespace LX500_StatusMon
       string reportPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + @"\TorlafenReports\LX500\";
       // Each report gets its own folder named by product and time stamp, so earlier reports are
       // not overwritten.
-      string directoryName = reportPath + GetProductName() + "_" + DateTime.Now.ToString("MMddyyyy_hhmmss");
+      string directoryName = reportPath + GetProductName() + "_" + DateTime.Now.ToString("MMddyyyy_HHmmss");
       string report_saved = "";
       string description = _myString.Get("UserReport");
 
@@ -445,14 +445,14 @@ namespace LX500_StatusMon
       String text = (String)e.DataObject.GetData(typeof(String));
 
       if (NumbersOnly(text))
-        e.CancelCommand();
+        return;
       else
         e.CancelCommand();
     }
 
     private static bool NumbersOnly(String text)
     {
-      return text.Any(c => char.IsNumber(c));
+      return text.All(c => char.IsNumber(c));
     }
 
     private void TextBox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)

@@ -72,7 +72,7 @@ namespace LX500_StatusMon
             this.Show();
         }
 
-        private void buttonGo_Click(object sender, RoutedEventArgs e)
+        private async void buttonGo_Click(object sender, RoutedEventArgs e)
         {
             // The check allows exactly 12 characters; only lengths above 12 are rejected.
             if (textBoxDataToEncode.Text.Length > 12)
@@ -89,8 +89,7 @@ namespace LX500_StatusMon
             }
 
 
-            // If either value fails to parse, the exception is swallowed and both sizes keep what
-            // was set so far, possibly 0.0.
+            // If either value fails to parse, nothing is sent.
             double newWidth = 0.0;
             double newHeight = 0.0;
             try
@@ -98,12 +97,15 @@ namespace LX500_StatusMon
                 newWidth = double.Parse(width.Text);
                 newHeight = double.Parse(height.Text);
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                MessageBox.Show("The stock width and height must be numbers");
+                return;
+            }
 
-            // SendJob is async void and returns at its first await, so the button is re-enabled
-            // almost at once, not when printing ends.
+            // The button stays disabled until printing ends.
             this.buttonGo.IsEnabled = false;
-            SendJob(textBoxDataToEncode.Text, _selectedPrintFileName, copies.Value, newWidth, newHeight);
+            await SendJob(textBoxDataToEncode.Text, _selectedPrintFileName, copies.Value, newWidth, newHeight);
             this.buttonGo.IsEnabled = true;
         }
 
@@ -111,7 +113,7 @@ namespace LX500_StatusMon
         /// Runs on a worker thread so the UI stays responsive; one tag is queued per copy, followed
         /// by the image if one was dropped.
         /// </summary>
-        private async void SendJob(string RFIDData, string printFileName, int copies, double width, double height)
+        private async Task SendJob(string RFIDData, string printFileName, int copies, double width, double height)
         {
             await Task.Run(() =>
             {
@@ -135,8 +137,8 @@ namespace LX500_StatusMon
                         printDoc.PrintPage += (sender, e) =>
                         {
                             // The image is loaded from disk each time a page is printed.
-                            System.Drawing.Image printImage = System.Drawing.Image.FromFile(printFileNameCaptured);
-                            e.Graphics.DrawImage(printImage, 0, 0);
+                            using (System.Drawing.Image printImage = System.Drawing.Image.FromFile(printFileNameCaptured))
+                                e.Graphics.DrawImage(printImage, 0, 0);
                         };
                         printDoc.DefaultPageSettings.PaperSize = new PaperSize("Custom", pageWidth, pageHeight);
                         printDoc.Print();
@@ -149,19 +151,26 @@ namespace LX500_StatusMon
             });
         }
         /// <summary>
-        /// Only the first dropped file is used; its path is kept for printing and a preview is
-        /// scaled to exactly fill the 200 x 100 image box, ignoring aspect ratio.
+        /// Only the first dropped file is used; when it loads as an image its path is kept for
+        /// printing and a preview is scaled to exactly fill the 200 x 100 image box, ignoring
+        /// aspect ratio.
         /// </summary>
         private void imagePrint_Drop(object sender, DragEventArgs e)
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] fileNames = (string[])e.Data.GetData(DataFormats.FileDrop);
-                _selectedPrintFileName = fileNames[0];
-
-                var wpfOriginalImage = new BitmapImage(new Uri(fileNames[0], UriKind.RelativeOrAbsolute));
-                var wpfTransformedImage = new TransformedBitmap(wpfOriginalImage, new ScaleTransform(imagePrint.Width / wpfOriginalImage.PixelWidth, imagePrint.Height / wpfOriginalImage.PixelHeight));
-                imagePrint.Source = wpfTransformedImage;
+                try
+                {
+                    var wpfOriginalImage = new BitmapImage(new Uri(fileNames[0], UriKind.RelativeOrAbsolute));
+                    var wpfTransformedImage = new TransformedBitmap(wpfOriginalImage, new ScaleTransform(imagePrint.Width / wpfOriginalImage.PixelWidth, imagePrint.Height / wpfOriginalImage.PixelHeight));
+                    imagePrint.Source = wpfTransformedImage;
+                    _selectedPrintFileName = fileNames[0];
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("The dropped file must be an image");
+                }
             }
         }
 
