@@ -80,8 +80,9 @@ namespace LX500_StatusMon
             using (var stream = new MemoryStream())
             {
                 bitmapEncoder.Save(stream);
-                // OnLoad decodes the pixels right away, so the image stays usable after the using
-                // block disposes the stream.
+                stream.Position = 0;
+                // OnLoad decodes the pixels right away, from the start of the PNG, so the image
+                // stays usable after the using block disposes the stream.
                 result = BitmapFrame.Create(stream,
                     BitmapCreateOptions.PreservePixelFormat,
                     BitmapCacheOption.OnLoad);
