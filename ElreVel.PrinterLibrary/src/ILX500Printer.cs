@@ -118,7 +118,7 @@ namespace ElreVel.PrinterLibrary
         /// <summary>
         /// Signed step count, so the tag can move in either direction.
         /// </summary>
-        bool MoveTag(Int16 dwBySteps);
+        bool MoveTag(Int16 steps);
         
     }
 }

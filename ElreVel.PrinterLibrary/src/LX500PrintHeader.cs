@@ -89,9 +89,9 @@ namespace ElreVel.PrinterLibrary
         /// </summary>
         private void GenerateCheckSum()
         {
-            byte[] sumOfBytes = this.ToArray();
+            byte[] bytes = this.ToArray();
             byte sum = 0;
-            foreach (byte b in sumOfBytes)
+            foreach (byte b in bytes)
             {
                 sum += b;
             }
@@ -105,8 +105,8 @@ namespace ElreVel.PrinterLibrary
         /// </summary>
         public byte[] ToArray()
         {
-            MemoryStream stream1 = new MemoryStream();
-            BinaryWriter writer = new BinaryWriter(stream1);
+            MemoryStream stream = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(stream);
 
             // Write header to the memory stream	
             writer.Write(StartSeq);
@@ -127,7 +127,7 @@ namespace ElreVel.PrinterLibrary
             writer.Write(Padding);
             writer.Write(_checkSum);
 
-            return stream1.ToArray();
+            return stream.ToArray();
         }
 	}
 }

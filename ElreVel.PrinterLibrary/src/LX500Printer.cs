@@ -235,9 +235,9 @@ namespace ElreVel.PrinterLibrary
         public bool SendOffsetPrint() { return SendAndWait(LX500Commands.OffsetPrint); }
         public bool MoveToRFIDRead() { return SendAndWait(LX500Commands.MoveToRFIDRead); }
 
-        public bool MoveTag(Int16 dwBySteps)
+        public bool MoveTag(Int16 steps)
         {
-            return SendCommand(LX500Commands.Build(LX500Commands.MoveTag, dwBySteps)) && MonitorForBusyCompletion(CommandTimeoutSeconds);
+            return SendCommand(LX500Commands.Build(LX500Commands.MoveTag, steps)) && MonitorForBusyCompletion(CommandTimeoutSeconds);
         }
 
         /// <summary>
