@@ -94,7 +94,7 @@ namespace LX500_StatusMon
             _trace = TracerST.Instance;
             _fTerminateRequested = false;
             _state = State.StateNotRunning;
-            _activeError = 0;
+            _activeError = LX500Error.None;
             _errorResponseEvent = new ManualResetEvent(false);
             _lastResponse = Response.None;
         }
@@ -153,7 +153,7 @@ namespace LX500_StatusMon
             _state = savedState;
             Response resp = _lastResponse;
             _lastResponse = Response.None;
-            _activeError = 0;
+            _activeError = LX500Error.None;
             _trace.LogMsg($"SetErrorAndWait returning: {resp.ToString()}");
             return resp;
         }
@@ -299,13 +299,13 @@ namespace LX500_StatusMon
         /// Handles one driver command: "&lt;RFID&gt;" programs a tag, "feedpage" feeds a label
         /// sitting at the RFID position, and "StartMsg" is only logged. Always returns true.
         /// </summary>
-        private bool ProcessLangMonCommand(string cmd, IRX500Printer _lx500)
+        private bool ProcessLangMonCommand(string cmd, IRX500Printer lx500)
         {
             if (cmd.StartsWith("<RFID>")) // Program some RFID info 
             {
                 _trace.LogMsg($"ProcessLangMonCommand: {cmd}");
 
-                RFIDCmd rfidCmd = new RFIDCmd(_lx500);
+                RFIDCmd rfidCmd = new RFIDCmd(lx500);
 
                 //parse parameters by splitting the long string by comma
                 string[] parameters = cmd.Split(',');
@@ -334,8 +334,8 @@ namespace LX500_StatusMon
                     }
                     // Waits for idle and refreshes the status so that PaperIsAtRFID is current
                     // before tag hunting starts.
-                    _lx500.WaitForPrinterIdle(20);
-                    _lx500.GetStatus(false, true);
+                    lx500.WaitForPrinterIdle(20);
+                    lx500.GetStatus(false, true);
 
                     _trace.LogMsg("--->Enter loop to program RFID");
                     // keep programming until it is cancelled
@@ -346,8 +346,7 @@ namespace LX500_StatusMon
                         LX500Error retry_reason = LX500Error.None;
 
                         // Use our good tag hunting algorithm.
-                        bool status = rfidCmd.LookForOneTag(_lx500.PaperIsAtRFID);
-                        if (status)
+                        if (rfidCmd.LookForOneTag(lx500.PaperIsAtRFID))
                         {
                             // Write the tag and verify it (in another way).
                             //
@@ -388,7 +387,7 @@ namespace LX500_StatusMon
                             if (Properties.Settings.Default.PrintRejectOnRFIDFailure)
                             {
                                 _trace.LogMsg("Send RFID reject print");
-                                _lx500.SendRejectPrint();
+                                lx500.SendRejectPrint();
                             }
 
                             SendResponse(Response.Continue);
@@ -413,11 +412,11 @@ namespace LX500_StatusMon
             {
                 // Refreshes the status so the feed happens only when a label really sits at the
                 // RFID position.
-                _lx500.GetStatus(false, true);
-                if (_lx500.PaperIsAtRFID)
+                lx500.GetStatus(false, true);
+                if (lx500.PaperIsAtRFID)
                 {
                     _trace.LogMsg("Feedpage command and Label at RFID - FEED now");
-                    _lx500.FeedPaper();
+                    lx500.FeedPaper();
                 }
                 else
                 {

@@ -36,11 +36,11 @@ namespace LX500_StatusMon
             {
                 for (int i = 0; i < normalized.Length; i += 2)
                 {
-                    string thisOne = normalized.Substring(i, 2);
+                    string hexPair = normalized.Substring(i, 2);
 
                     try
                     {
-                        UInt32 c = System.Convert.ToUInt32(thisOne, 16);
+                        UInt32 c = System.Convert.ToUInt32(hexPair, 16);
                         // Control bytes and bytes above 127 each become a space, so the result
                         // keeps one character per byte, e.g. "H414200" gives "AB ".
                         if ((c < 32) || (c > 127))
@@ -174,7 +174,7 @@ namespace LX500_StatusMon
 
         public ArrayList ReadTags(Segment segment = Segment.EPC, int startByte = 0, int numRFIDBytes = 0)
         {
-            ArrayList thisAL = new ArrayList();
+            ArrayList tags = new ArrayList();
             string response = "";
             // Read the tag before change
             string cmd = "READ";
@@ -201,7 +201,7 @@ namespace LX500_StatusMon
                             char[] stringSeparators = new char[] {'\r'};
                             string[] parts = line.Split(stringSeparators);
                             string tag = parts[0];
-                            thisAL.Add(tag);
+                            tags.Add(tag);
                         }
                     }
                 }
@@ -210,7 +210,7 @@ namespace LX500_StatusMon
             {
                 _trace.LogMsg("RFID: ReadTags SendRFIDData failed");
             }
-            return thisAL;
+            return tags;
         }
 
         public  bool WriteTestTag(int nVal, ref ArrayList tags)
@@ -245,14 +245,14 @@ namespace LX500_StatusMon
 
                     // Good response for read: OK>\r\nREAD\r\nH3000480805C7F101B1EB7C9C1\r\n\r\nOK>
                     tags = ReadTags(Segment.EPC, 0, 0);
-                    string debugValue = "";
+                    string readBackText = "";
                     foreach (string s in tags)
                     {
-                        debugValue += RFIDCmd.RFIDDataToString(s);
+                        readBackText += RFIDCmd.RFIDDataToString(s);
                     }
                     // The read-back tags are joined and decoded to text, then compared by prefix,
                     // because the tag can hold more bytes than were written.
-                    if (debugValue.StartsWith(toWrite))
+                    if (readBackText.StartsWith(toWrite))
                     {
                         _trace.LogMsg("RFID: Verify Successful " + toWrite);
                         return true;
@@ -288,13 +288,12 @@ namespace LX500_StatusMon
                 else
                 {
                     _trace.LogMsg("RFID: Write Successful. Now verify");
-                    ArrayList thisAL = new ArrayList();
-                    thisAL = ReadTags(segment, startByte, numRFIDBytes);
+                    ArrayList tags = ReadTags(segment, startByte, numRFIDBytes);
                     // When the read returns no tag, this falls through to the failure log and
                     // returns false.
-                    if (thisAL.Count > 0)
+                    if (tags.Count > 0)
                     {
-                        String rfidResponse = NormalizeString((string)thisAL[0]);
+                        String rfidResponse = NormalizeString((string)tags[0]);
 
                         // The comparison ignores case and checks only the prefix, since the read
                         // can return more bytes than were written.
@@ -322,7 +321,7 @@ namespace LX500_StatusMon
         {
             bool fResult = false;
             short nModifyHalt = 0;
-            bool fInvalidPaper = false;
+            bool fCancel = false;
 
             _trace.LogMsg("Look for One Tag");
 
@@ -330,7 +329,7 @@ namespace LX500_StatusMon
             {
                 _trace.LogMsg("Paper not at RFID - move to RFID");
                 // No tag is looked for when the paper did not reach the RFID position.
-                if (!MoveToRFID(ref fInvalidPaper, false))
+                if (!MoveToRFID(ref fCancel, false))
                     return false;
             }
 

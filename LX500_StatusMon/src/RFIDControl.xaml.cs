@@ -45,8 +45,8 @@ namespace LX500_StatusMon
             InitializeComponent();
 
             // Antenna power range accepted by the power box, in dB.
-            textBoxPower.MinValue = 15;
-            textBoxPower.MaxValue = 30;
+            textBoxPower.MinValue = RFIDCmd.MinPowerDB;
+            textBoxPower.MaxValue = RFIDCmd.MaxPowerDB;
 
             _fStopOperation = false;
             RFIDData = new ObservableCollection<RFIDTag>();
@@ -131,7 +131,7 @@ namespace LX500_StatusMon
             int power = 0;
             // The value is applied only when the read succeeds and the 15 to 30 range set in the
             // constructor is still in place. On failure the box keeps its old value.
-            if (RFIDCommand.GetAntennaStrength(ref power) && (textBoxPower.MinValue >= 15) && (textBoxPower.MaxValue <= 30))
+            if (RFIDCommand.GetAntennaStrength(ref power) && (textBoxPower.MinValue >= RFIDCmd.MinPowerDB) && (textBoxPower.MaxValue <= RFIDCmd.MaxPowerDB))
             {
                 textBoxPower.Value = power;
                 fSuccess = true;
@@ -216,7 +216,7 @@ namespace LX500_StatusMon
             _fStopOperation = false;
             SetButtonsForTest(true);
 
-            await Task.Run((Action) (() =>
+            await Task.Run(() =>
                 {
                     _trace.LogMsg("RFIDControl: Starting read test");
 
@@ -258,7 +258,7 @@ namespace LX500_StatusMon
                         // RFIDData is bound to the grid, so it is changed only on the UI thread.
                         // Invoke blocks until the update is done, so tags is not touched
                         // concurrently.
-                        Application.Current.Dispatcher.Invoke((Action) (() =>
+                        Application.Current.Dispatcher.Invoke(() =>
                             {
                                 foreach (RFIDTag tag in RFIDData)
                                 {
@@ -278,11 +278,11 @@ namespace LX500_StatusMon
                                 {
                                     RFIDData.Add(new RFIDTag(tag1));
                                 }
-                            }));
+                            });
                         Thread.Sleep(500);
                     }
 
-                }));
+                });
 
             // After the await this runs on the UI thread again, once the loop has seen the stop
             // flag.
@@ -332,7 +332,7 @@ namespace LX500_StatusMon
             _fStopOperation = false;
             SetButtonsForTest(true);
 
-            await Task.Run((Action) (() =>
+            await Task.Run(() =>
                 {
                     _trace.LogMsg("RFIDControl: Starting Batch Run Test");
 
@@ -357,7 +357,7 @@ namespace LX500_StatusMon
                         ArrayList tags = RFIDCommand.ReadTags(Segment.EPC);
                         _trace.LogMsg("RFIDControl: Read " + tags.Count.ToString() + " tags");
 
-                        Application.Current.Dispatcher.Invoke((Action) (() =>
+                        Application.Current.Dispatcher.Invoke(() =>
                             {
                                 if (tags.Count == 0)
                                 {
@@ -378,7 +378,7 @@ namespace LX500_StatusMon
                                 }
 
                                 RFIDData.Add(new RFIDTag(tagString));
-                            }));
+                            });
 
                         // The true argument advances to the next tag, feeding one label per pass.
                         RFIDCommand.MoveToRFID(ref _fStopOperation, true);
@@ -387,7 +387,7 @@ namespace LX500_StatusMon
 
                     LX500.SetPresentMode(savedMode);
 
-                }));
+                });
             SetButtonsForTest(false);
         }
 
@@ -401,7 +401,7 @@ namespace LX500_StatusMon
             _fStopOperation = false;
             SetButtonsForTest(true);
 
-            await Task.Run((Action) (() =>
+            await Task.Run(() =>
                 {
                     // The sku rises on every pass, failed writes included, so each attempt writes
                     // a different test value.
@@ -424,7 +424,7 @@ namespace LX500_StatusMon
                         ArrayList tagsRead = new ArrayList();
                         bool fSuccess = RFIDCommand.WriteTestTag(sku, ref tagsRead);
 
-                        Application.Current.Dispatcher.Invoke((Action) (() =>
+                        Application.Current.Dispatcher.Invoke(() =>
                             {
                                 // can't blindly use the tag being written because read back could fail and data read back would be old tag
                                 if (fSuccess)
@@ -442,12 +442,12 @@ namespace LX500_StatusMon
                                 // Keep the newest result selected and in view.
                                 dataGrid.SelectedIndex = RFIDData.Count - 1;
                                 dataGrid.ScrollIntoView(dataGrid.SelectedItem);
-                            }));
+                            });
                         Thread.Sleep(500);
                         sku++;
                     }
 
-                }));
+                });
             SetButtonsForTest(false);
         }
 
@@ -491,10 +491,10 @@ namespace LX500_StatusMon
                     break;
             }
 
-            Application.Current.Dispatcher.Invoke((Action) (() =>
+            Application.Current.Dispatcher.Invoke(() =>
                 {
                     textProgressBar.Text = strState;
-                }));
+                });
         }
 
         private async void buttonCalibrateRFID_Click(object sender, RoutedEventArgs e)
@@ -507,17 +507,16 @@ namespace LX500_StatusMon
 
             RFIDCalibrate calibrate = new RFIDCalibrate(LX500);
 
-            calibrate.CalibrateStateChange =
-                new RFIDCalibrate.CalibrateStateChangeDelegate(CalibrationStateChange);
+            calibrate.CalibrateStateChange = CalibrationStateChange;
 
-            await Task.Run((Action) (() =>
+            await Task.Run(() =>
                 {
                     // Pauses before and after calibration keep the indeterminate bar visible
                     // around the printer work.
                     Thread.Sleep(1000);
                     fCalibrateSuccess = calibrate.Calibrate();
                     Thread.Sleep(1000);
-                }));
+                });
 
             // Reload the power because calibration may have changed the antenna strength.
             UpdateAntennaStrength();

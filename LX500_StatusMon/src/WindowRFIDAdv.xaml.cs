@@ -25,7 +25,7 @@ namespace LX500_StatusMon
         /// </summary>
         public WindowRFIDAdv(IRX500Printer lx500)
         {
-            _dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
+            _dispatcherTimer.Tick += dispatcherTimer_Tick;
             _dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
 
             _rfidCmd = new RFIDCmd(lx500);

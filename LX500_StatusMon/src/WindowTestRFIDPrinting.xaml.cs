@@ -122,7 +122,7 @@ namespace LX500_StatusMon
                     if (_fCancel) return;
 
                     _trace.LogMsg($"WindowTestRFIDPrinting: Sending Print {i.ToString()}");
-                    _lx500.SendRFIDToPrinterQueue(RFIDData, 1);
+                    _lx500.SendRFIDToPrinterQueue(RFIDData, (byte)Segment.EPC);
                     if (!String.IsNullOrEmpty(printFileName))
                     {
                         // PaperSize takes hundredths of an inch, so a 4.0 x 2.0 stock gives 400 x
