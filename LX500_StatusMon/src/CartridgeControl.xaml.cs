@@ -21,7 +21,7 @@ namespace LX500_StatusMon
         /// Builds a controller bound to this control's callbacks and the current printer; a new one
         /// is made for each printer change.
         /// </summary>
-        private CartridgeInstructionController GetCartridge()
+        private CartridgeInstructionController CreateInstructionController()
         {
             return new CartridgeInstructionController(InstructionGuiUpdate,
                                                       InstructionButtonUpdate,
@@ -61,7 +61,7 @@ namespace LX500_StatusMon
             else
             {
                 this.IsEnabled = true;
-                this.CartridgeInstructionController = GetCartridge();
+                this.CartridgeInstructionController = CreateInstructionController();
             }
         }
 

@@ -22,7 +22,7 @@ namespace LX500_StatusMon
         InstructionButtonUpdate _instructionButtonUpdate;
         InstructionSpecialButtonUpdate _instructionSpecialButtonUpdate;
         InstructionCancelButtonUpdate _instructionCancelButtonUpdate;
-        ILX500Printer printerToChange;
+        ILX500Printer _printer;
 
         public bool IsActive { get; private set; }
 
@@ -33,13 +33,13 @@ namespace LX500_StatusMon
                                               InstructionButtonUpdate instructionButtonUpdate,
                                               InstructionSpecialButtonUpdate instructionSpecialButtonUpdate,
                                               InstructionCancelButtonUpdate instructionCancelButtonUpdate,
-                                              ILX500Printer lX500)
+                                              ILX500Printer printer)
         {
             _instructionGuiUpdate = instructionGuiUpdate;
             _instructionButtonUpdate = instructionButtonUpdate;
             _instructionSpecialButtonUpdate = instructionSpecialButtonUpdate;
             _instructionCancelButtonUpdate = instructionCancelButtonUpdate;
-            printerToChange = lX500;
+            _printer = printer;
             IsActive = false;
         }
 
@@ -54,7 +54,7 @@ namespace LX500_StatusMon
                 IsActive = true;
                 // The delegates must be set before Start, since starting may already update the
                 // display.
-                _instructionHandler = new ChangeCartridgeHandler(printerToChange);
+                _instructionHandler = new ChangeCartridgeHandler(_printer);
                 _instructionHandler.SetGuiDelegates(_instructionGuiUpdate, _instructionButtonUpdate, _instructionSpecialButtonUpdate, _instructionCancelButtonUpdate);
                 _instructionHandler.Start();
             }
@@ -65,7 +65,7 @@ namespace LX500_StatusMon
             if (!IsActive)
             {
                 IsActive = true;
-                _instructionHandler = new AlignmentHandler(printerToChange);
+                _instructionHandler = new AlignmentHandler(_printer);
                 _instructionHandler.SetGuiDelegates(_instructionGuiUpdate, _instructionButtonUpdate, _instructionSpecialButtonUpdate, _instructionCancelButtonUpdate);
                 _instructionHandler.Start();
             }
@@ -76,7 +76,7 @@ namespace LX500_StatusMon
             if (!IsActive)
             {
                 IsActive = true;
-                _instructionHandler = new CleanCartridgeHandler(printerToChange);
+                _instructionHandler = new CleanCartridgeHandler(_printer);
                 _instructionHandler.SetGuiDelegates(_instructionGuiUpdate, _instructionButtonUpdate, _instructionSpecialButtonUpdate, _instructionCancelButtonUpdate);
                 _instructionHandler.Start();
             }
@@ -87,7 +87,7 @@ namespace LX500_StatusMon
             if (!IsActive)
             {
                 IsActive = true;
-                _instructionHandler = new FirstTimeSetupHandler(printerToChange);
+                _instructionHandler = new FirstTimeSetupHandler(_printer);
                 _instructionHandler.SetGuiDelegates(_instructionGuiUpdate, _instructionButtonUpdate, _instructionSpecialButtonUpdate, _instructionCancelButtonUpdate);
                 _instructionHandler.Start();
             }

@@ -153,7 +153,7 @@ namespace LX500_StatusMon
             // decimals, e.g. "12.50" passes and "1000" fails, which matches the 0 to below 1000
             // range checked when the cart type changes.
             var regex = new Regex(string.Format(CultureInfo.InvariantCulture, "^[0-9]{0}0,3{1}({2}[0-9]{3}0,2{4})?$", "{", "}", escapedDecimalSeparator, "{", "}"));
-            if (regex.IsMatch(((TextBox)sender).Text))
+            if (regex.IsMatch(t.Text))
             {
                 double cost;
                 // Digit-only input can be empty or only a separator, which passes the pattern but
@@ -250,12 +250,12 @@ namespace LX500_StatusMon
                 // enlarged.
                 if (this.ActualWidth > fPage1.Width)
                 {
-                    widthRatio = (double)(fPage1.Width / this.ActualWidth);
+                    widthRatio = fPage1.Width / this.ActualWidth;
                 }
 
                 if (this.ActualHeight > fPage1.Height)
                 {
-                    heightRatio = (double)(fPage1.Height / this.ActualHeight);
+                    heightRatio = fPage1.Height / this.ActualHeight;
                 }
 
                 // The smaller ratio keeps the aspect and fits both sides, e.g. 0.8 width and 0.5

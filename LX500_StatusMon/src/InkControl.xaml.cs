@@ -163,15 +163,15 @@ namespace LX500_StatusMon
             }
 
             // set to the internal ink percent variable so we can adjust it to a valid value
-            double iInkPercent = LX500.InkPercent;
+            double inkPercent = LX500.InkPercent;
 
             // Ink cartgridge and ink percent.
             //
-            CartridgeType cartType = (LX500.CartridgeInstalled);
-            // GetInkImage rounds iInkPercent by ref to the nearest 10 and clamps it to 0..100. The
+            CartridgeType cartType = LX500.CartridgeInstalled;
+            // GetInkImage rounds inkPercent by ref to the nearest 10 and clamps it to 0..100. The
             // percent label therefore matches the picture: 47 becomes 50, and P0 of 50 / 100 shows
             // it as 50 percent.
-            this.inkCartridge.Source = InkHelper.GetInkImage(cartType, ref iInkPercent);
+            this.inkCartridge.Source = InkHelper.GetInkImage(cartType, ref inkPercent);
 
             this.inkCartridge.IsEnabled = true;
 
@@ -203,14 +203,14 @@ namespace LX500_StatusMon
             }
             // The space separates the color text from the bold part number.
             cartridgeColor = cartridgeColor + " ";
-            TextBlock hd = new TextBlock();
-            hd.Inlines.Add(new System.Windows.Documents.Run(cartridgeColor));
-            hd.Inlines.Add(new System.Windows.Documents.Bold(new System.Windows.Documents.Run(cartridgeNumber)));
-            this.inkCartridge.ToolTip = hd;
+            TextBlock toolTip = new TextBlock();
+            toolTip.Inlines.Add(new System.Windows.Documents.Run(cartridgeColor));
+            toolTip.Inlines.Add(new System.Windows.Documents.Bold(new System.Windows.Documents.Run(cartridgeNumber)));
+            this.inkCartridge.ToolTip = toolTip;
 
             // Ink percent.
             //
-            this.labelInkPercent.Content = String.Format("{0:P0}", ((double)iInkPercent / 100));
+            this.labelInkPercent.Content = String.Format("{0:P0}", inkPercent / 100);
 
             // Print Counter.
             //
@@ -234,18 +234,18 @@ namespace LX500_StatusMon
 
             // Figure our print count.
             //
-            if (fReset || PrintCounter(LX500) == 0 || (LX500.TotalPrints < PrintCounter(LX500)))
+            if (fReset || GetPrintCounterStart(LX500) == 0 || (LX500.TotalPrints < GetPrintCounterStart(LX500)))
             {
                 // Set our count for this printer.
                 _trace.LogMsg("New start prints for counter = " + LX500.TotalPrints.ToString());
                 // The baseline is reset on request, when none is stored (read as 0), or when the
                 // printer total is below it; otherwise the uint subtraction below would wrap
                 // around. Example: baseline 1200 and total 1250 show 50.
-                SetPrintCounterByPrinter(LX500, LX500.TotalPrints);
+                SetPrintCounterStart(LX500, LX500.TotalPrints);
             }
 
             // Show the count
-            this.labelPrintCounterValue.Content = (LX500.TotalPrints - PrintCounter(LX500)).ToString();
+            this.labelPrintCounterValue.Content = (LX500.TotalPrints - GetPrintCounterStart(LX500)).ToString();
             // Show the reset button.
             _myString.UpdateText(this.labelPrintCounterTitle, "PrintCount");
             this.buttonResetPrintCounter.Visibility = Visibility.Visible;
@@ -258,20 +258,20 @@ namespace LX500_StatusMon
         /// dictionary is created on first use. A stored text that is not a uint makes uint.Parse
         /// throw.
         /// </summary>
-        private uint PrintCounter(ILX500Printer printer)
+        private uint GetPrintCounterStart(ILX500Printer printer)
         {
             if (_appSettings.PrintCounterStart == null)
             {
                 _appSettings.PrintCounterStart = new ElreVel.Strings.SerializableStringDictionary();
             }
-            String value = (string)_appSettings.PrintCounterStart[printer.PrinterName];
+            String value = _appSettings.PrintCounterStart[printer.PrinterName];
             return uint.Parse(value == null ? "0" : value);
         }
 
         /// <summary>
         /// Keyed by PrinterName and saved right away, so the baseline survives restarts.
         /// </summary>
-        private void SetPrintCounterByPrinter(ILX500Printer printer, uint value)
+        private void SetPrintCounterStart(ILX500Printer printer, uint value)
         {
             if (_appSettings.PrintCounterStart == null)
             {
@@ -322,7 +322,7 @@ namespace LX500_StatusMon
             LX500Error curError = LX500.ShowErrorWithPriority();
             ErrorHelper.GetDetails(curError, ref title, ref description);
 
-            this.textBoxErrorDescription.Text = description;
+            this.textBlockErrorDescription.Text = description;
 
             switch (curError)
             {

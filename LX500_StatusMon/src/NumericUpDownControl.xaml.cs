@@ -132,10 +132,10 @@ namespace LX500_StatusMon
 		{
 			// Handled is true when the text holds anything other than digits or '-', which
 			// discards that keystroke.
-			e.Handled = IsTextNumeric(e.Text);
+			e.Handled = IsTextNonNumeric(e.Text);
 		}
 
-		private bool IsTextNumeric(string text)
+		private bool IsTextNonNumeric(string text)
 		{
 			Regex regex = new Regex("[^0-9-]+"); // Only the negative sign is allowed.
 			return regex.IsMatch(text);

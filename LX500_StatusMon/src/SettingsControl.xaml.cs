@@ -78,7 +78,7 @@ namespace LX500_StatusMon
     /// </summary>
     void CopyAppSettings()
     {
-      UpdateInterval.Value = (int)_appSettings.UpdateCheckSpan.Days;
+      UpdateInterval.Value = _appSettings.UpdateCheckSpan.Days;
       CheckBetaUpdates.IsChecked = _appSettings.BetaUpdates;
       CheckBoxShutdownAfterPrinting.IsChecked = _appSettings.ShutDownAfterPrinting;
       CheckBoxLaunchMinimizedDuringPrint.IsChecked = _appSettings.LaunchMinimizedDuringPrint;
@@ -550,7 +550,7 @@ namespace LX500_StatusMon
     /// <summary>
     /// Skip over a given number of labels when cleaning the print cartridge
     /// </summary>
-    private void SetAdvanced_OnClick_Click(object sender, RoutedEventArgs e)
+    private void SetAdvanced_Click(object sender, RoutedEventArgs e)
     {
       FormMessageBox fbm = new FormMessageBox(_myString.Get("LeftEdgeScanMessage"),
                                               _myString.Get("NOTE"),
